@@ -77,6 +77,8 @@ public class JobTests
         Assert.True(level.Movement.WallRunning);
         float rising = level.Body.velocity.y;
         Assert.True(Feed(level, Wait(5)).Body.velocity.y - rising > -0.6f);
+        // Sticky holds the player against a gentle push away from the wall.
+        Assert.True(Feed(level, "30 -0.05 0 0 0 0 0").Movement.WallRunning);
         Vector3 push = Jump(level);
         Assert.True(push.y > 2 && push.x < -5);
     }
@@ -187,7 +189,8 @@ public class JobTests
         Feed(level, Wait(44));
         Assert.True(level.Body.position.y < -3);
         Assert.True(level.Grain.intensity.value > 1.5f && level.Lens.intensity.value < -0.5f && level.Vignette.intensity.value > 0);
-        Feed(level, Wait(8));
+        // Checked at the respawn's own frame, before the ground can stop the fall.
+        for (int frame = 0; frame < 8 && level.Body.position.y < 0; frame++) level.Play(Wait(1));
         Assert.True(level.Body.position == new Vector3(0, 1, 0) && level.Body.velocity == Vector3.zero);
         Assert.Equal((0, 0, 1, 0), (level.Grain.intensity.value, level.Lens.intensity.value, level.Lens.scale.value, level.Vignette.intensity.value));
     }
