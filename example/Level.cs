@@ -22,7 +22,7 @@ public class Level
     public readonly FilmGrain Grain;
     public readonly LensDistortion Lens;
     public readonly Vignette Vignette;
-    public int Frames;
+    int frames;
 
     public Level()
     {
@@ -104,7 +104,7 @@ public class Level
         else Grab.Release();
         // Jump is pressed at the line's first frame only.
         if (values[5] == 1) Jump.Press();
-        for (int frame = 0; frame < values[0]; frame++, Frames++)
+        for (int frame = 0; frame < values[0]; frame++, frames++)
         {
             Engine.RunFrame();
             Jump.Release();
@@ -112,7 +112,7 @@ public class Level
         Vector3 view = Camera.transform.localRotation.eulerAngles;
         Color colour = Checkpoint.Platform.GetComponent<MeshRenderer>().material.color;
         return FormattableString.Invariant(
-            $"t={Frames * Time.deltaTime:0.00} pos={Text(Body.position)} vel={Text(Body.velocity)} grounded={Movement.Grounded} wallrunning={Movement.WallRunning} sliding={Movement.GrabSliding} height={Player.GetComponent<CapsuleCollider>().height:0.00} yaw={Signed(Player.transform.rotation.eulerAngles.y):0.00} pitch={Signed(view.x):0.00} roll={Signed(view.z):0.00} spawn={Text(PlayerController.SpawnPoint)} checkpoint=({colour.r:0.00}, {colour.g:0.00}, {colour.b:0.00}) grain={Grain.intensity.value:0.00} platform={Text(Platform.position)}");
+            $"t={frames * Time.deltaTime:0.00} pos={Text(Body.position)} vel={Text(Body.velocity)} grounded={Movement.Grounded} wallrunning={Movement.WallRunning} sliding={Movement.GrabSliding} height={Player.GetComponent<CapsuleCollider>().height:0.00} yaw={Signed(Player.transform.rotation.eulerAngles.y):0.00} pitch={Signed(view.x):0.00} roll={Signed(view.z):0.00} spawn={Text(PlayerController.SpawnPoint)} checkpoint=({colour.r:0.00}, {colour.g:0.00}, {colour.b:0.00}) grain={Grain.intensity.value:0.00} platform={Text(Platform.position)}");
     }
 
     static string Text(Vector3 v) => FormattableString.Invariant($"({v.x:0.00}, {v.y:0.00}, {v.z:0.00})");
