@@ -264,8 +264,9 @@ public class MovmentController : MonoBehaviour
         if (input.x < 0) forceDirection.x = Mathf.Min(0, forceDirection.x);
 
         Quaternion wallToGroundRot = Quaternion.identity;
-        if (Grounded) wallToGroundRot = Quaternion.FromToRotation(playerRB.transform.up, wallNormal);
-        // The vertical part is dropped. On the ground the force is turned onto the slope plane.
+        if (Grounded) wallToGroundRot = Quaternion.FromToRotation(playerRB.transform.up, Quaternion.Inverse(playerRB.rotation) * wallNormal);
+        // The vertical part is dropped. On the ground the force is turned onto the slope plane, in
+        // the player's local space like the force itself.
         playerRB.AddRelativeForce(wallToGroundRot * (Vector3.Scale(forceDirection, Vector3.one - Vector3.up) * ((Grounded || WallRunning) ? MovmentConfig.Acceleration : MovmentConfig.AirborneAcceleration)), ForceMode.Acceleration);
     }
     private void ProcessDrag()

@@ -133,6 +133,9 @@ public class JobTests
         Vector3 standing = level.Body.position;
         Feed(level, Wait(50));
         Assert.True(level.Movement.Grounded && standing.y > 1.5f && level.Body.position == standing);
+        // Turned round, a step down the slope follows it instead of lifting off.
+        Feed(level, "180 0 0 1 0 0 0", "5 -1 0 0 0 0 0");
+        Assert.True(level.Movement.Grounded && level.Body.velocity.y < -1);
 
         level = Feed("30 1 0 0 0 0 0", "1 1 0 0 0 1 0", "20 1 0 0 0 0 0", "1 1 0 0 0 1 0", "20 1 0 0 0 0 0", Wait(30));
         Vector3 onSlope = level.Body.position;
