@@ -35,8 +35,8 @@ public class PlayerController : MonoBehaviour
     private void OnTriggerEnter(Collider collider)
     {
         // Triggers on layer 12 mark the playable area.
-        const int UNPLAYABLE_AREA_LAYER = 12;
-        if(collider.gameObject.layer == UNPLAYABLE_AREA_LAYER)
+        const int PLAYABLE_AREA_LAYER = 12;
+        if(collider.gameObject.layer == PLAYABLE_AREA_LAYER)
         {
             overlappingColliders.Add(collider);
         }
@@ -44,8 +44,8 @@ public class PlayerController : MonoBehaviour
 
     private void OnTriggerExit(Collider collider)
     {
-        const int UNPLAYABLE_AREA_LAYER = 12;
-        if (collider.gameObject.layer == UNPLAYABLE_AREA_LAYER && overlappingColliders.Contains(collider))
+        const int PLAYABLE_AREA_LAYER = 12;
+        if (collider.gameObject.layer == PLAYABLE_AREA_LAYER && overlappingColliders.Contains(collider))
         {
             overlappingColliders.Remove(collider);
         }
